@@ -1,0 +1,90 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+class Module
+{
+	const uint DLL_PROCESS_ATTACH = 1;
+
+	[DllImport("user32.dll", EntryPoint = "SendMessage")]
+	public static extern int SendMessage(IntPtr hWnd, int msg, int wParam, uint lParam);
+	
+	[DllImport("Kernel32.dll")]
+	public static extern void Sleep(uint milliseconds);
+	
+	[DllImport("Kernel32.dll")]
+	public static extern unsafe int InterlockedExchange(int* target, int value);
+	
+	[DllImport("Kernel32.dll")]
+	public static extern uint GetCurrentThreadId();
+	
+	[DllImport("Kernel32.dll")]
+	public static extern unsafe int DisableThreadLibraryCalls(HINSTANCE__* module);
+	
+	public static void config(){}
+
+	/// <summary>
+	/// Dispatch entry-/exit-/thread+process-attachment function
+	/// </summary>
+	public static unsafe int DllMain(HINSTANCE__ * hinstDLL, uint fdwReason, void* reserved)
+	{
+		if (DLL_PROCESS_ATTACH == fdwReason)
+		{
+			return DisableThreadLibraryCalls(hinstDLL);
+		}
+		return 1;
+	}
+
+	/// <summary>
+	/// Allocates an empty GC handle and stores it in the given slot
+	/// </summary>
+	public static unsafe e* AllocHandle(e* root)
+	{
+		GCHandle handle;
+		GCHandle gh = GCHandle.Alloc(null);
+		handle = gh;
+		IntPtr ip = (IntPtr)handle;
+		*((int*)root) = ip.ToInt32();
+		return root;
+	}
+
+	/// <summary>
+	/// Frees the GC handle stored in the given slot and clears the slot
+	/// </summary>
+	public static unsafe void FreeHandle(e* root)
+	{
+		GCHandle handle;
+		IntPtr gh;
+		gh = default(IntPtr);
+		gh = new IntPtr(*((int*)root));
+		handle = (GCHandle)gh;
+		GCHandle ip = handle;
+		ip.Free();
+		*((int*)root) = 0;
+	}
+
+	/// <summary>
+	/// Sets the target of the GC handle stored in the given slot
+	/// </summary>
+	public static unsafe e* SetTarget(e* root, Winamp.Subclass target)
+	{
+		IntPtr gh;
+		gh = default(IntPtr);
+		gh = new IntPtr(*((int*)root));
+		GCHandle ip = (GCHandle)gh;
+		ip.Target = target;
+		return root;
+	}
+
+	/// <summary>
+	/// Returns the target of the GC handle stored in the given slot
+	/// </summary>
+	public static unsafe Winamp.Subclass GetTarget(e* root)
+	{
+		IntPtr ptr;
+		ptr = default(IntPtr);
+		ptr = new IntPtr(*((int*)root));
+		System.Runtime.InteropServices.GCHandle gh = (System.Runtime.InteropServices.GCHandle)ptr;
+		return (Winamp.Subclass)gh.Target;
+	}
+}
