@@ -5,6 +5,18 @@ using System.Windows.Forms;
 class Module
 {
 	const uint DLL_PROCESS_ATTACH = 1;
+	const int  GPPHDR_VER         = 0x10;
+
+	static e slot;
+
+	static winampGeneralPurposePlugin plugin = new winampGeneralPurposePlugin
+	{
+		version = GPPHDR_VER,
+		description = "RadioRipper",
+		init = init,
+		config = config,
+		quit = quit,
+	};
 
 	[DllImport("user32.dll", EntryPoint = "SendMessage")]
 	public static extern int SendMessage(IntPtr hWnd, int msg, int wParam, uint lParam);
@@ -21,7 +33,37 @@ class Module
 	[DllImport("Kernel32.dll")]
 	public static extern unsafe int DisableThreadLibraryCalls(HINSTANCE__* module);
 	
+	public static winampGeneralPurposePlugin winampGetGeneralPurposePlugin()
+	{
+		return plugin;
+	}
+
+	/// <summary>
+	/// Subclasses Winamp's window
+	/// </summary>
+	public static unsafe int init()
+	{
+		fixed (e* root = &slot)
+		{
+			SetTarget(AllocHandle(root), new Winamp.Subclass());
+			GetTarget(root).AssignHandle(plugin.hwndParent);
+		}
+		return 0;
+	}
+
 	public static void config(){}
+
+	/// <summary>
+	/// Gives Winamp's window back
+	/// </summary>
+	public static unsafe void quit()
+	{
+		fixed (e* root = &slot)
+		{
+			GetTarget(root).quit();
+			FreeHandle(root);
+		}
+	}
 
 	/// <summary>
 	/// Dispatch entry-/exit-/thread+process-attachment function

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using static RadioRipper.ShellExecuteHook;
 
 namespace Winamp
 {

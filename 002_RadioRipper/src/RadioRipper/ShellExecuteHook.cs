@@ -23,7 +23,7 @@ namespace RadioRipper
 
 	const int SEE_MASK_UNICODE = 0x00004000;
 
-	private static bool DisableAutodetect {
+	internal static bool DisableAutodetect {
 	    get {
 		RegistryKey	key = null;
 
@@ -55,7 +55,7 @@ namespace RadioRipper
 	    }
 	}
 
-	private bool Process_Start( string filename ) {
+	internal static bool Process_Start( string filename ) {
 	    string[]	argv;
 
 	    argv = CommandLine.Parse( "RadioRipper.1", null );
