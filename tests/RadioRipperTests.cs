@@ -93,8 +93,8 @@ public class HookTests
     }
 
     [Theory]
-    [InlineData( "a.mp3", null, null )]
-    [InlineData( "a", null, null )]
+    [InlineData( "a.mp3", null, "\"{0}\" \"%1\"" )]
+    [InlineData( "a", null, "\"{0}\" \"%1\"" )]
     [InlineData( "a.pls", null, "\"{0}\"" )]
     [InlineData( "a.pls", null, null )]
     [InlineData( "a.pls", "play", "\"{0}\" \"%1\"" )]
