@@ -7,7 +7,7 @@ class Module
 	const uint DLL_PROCESS_ATTACH = 1;
 	const int  GPPHDR_VER         = 0x10;
 
-	static e slot;
+	static GCRoot slot;
 
 	static winampGeneralPurposePlugin plugin = new winampGeneralPurposePlugin
 	{
@@ -43,7 +43,7 @@ class Module
 	/// </summary>
 	public static unsafe int init()
 	{
-		fixed (e* root = &slot)
+		fixed (GCRoot* root = &slot)
 		{
 			SetTarget(AllocHandle(root), new Winamp.Subclass());
 			GetTarget(root).AssignHandle(plugin.hwndParent);
@@ -58,7 +58,7 @@ class Module
 	/// </summary>
 	public static unsafe void quit()
 	{
-		fixed (e* root = &slot)
+		fixed (GCRoot* root = &slot)
 		{
 			GetTarget(root).quit();
 			FreeHandle(root);
@@ -80,7 +80,7 @@ class Module
 	/// <summary>
 	/// Allocates an empty GC handle and stores it in the given slot
 	/// </summary>
-	public static unsafe e* AllocHandle(e* root)
+	public static unsafe GCRoot* AllocHandle(GCRoot* root)
 	{
 		GCHandle handle;
 		GCHandle gh = GCHandle.Alloc(null);
@@ -93,7 +93,7 @@ class Module
 	/// <summary>
 	/// Frees the GC handle stored in the given slot and clears the slot
 	/// </summary>
-	public static unsafe void FreeHandle(e* root)
+	public static unsafe void FreeHandle(GCRoot* root)
 	{
 		GCHandle handle;
 		IntPtr gh;
@@ -108,7 +108,7 @@ class Module
 	/// <summary>
 	/// Sets the target of the GC handle stored in the given slot
 	/// </summary>
-	public static unsafe e* SetTarget(e* root, Winamp.Subclass target)
+	public static unsafe GCRoot* SetTarget(GCRoot* root, Winamp.Subclass target)
 	{
 		IntPtr gh;
 		gh = default(IntPtr);
@@ -121,7 +121,7 @@ class Module
 	/// <summary>
 	/// Returns the target of the GC handle stored in the given slot
 	/// </summary>
-	public static unsafe Winamp.Subclass GetTarget(e* root)
+	public static unsafe Winamp.Subclass GetTarget(GCRoot* root)
 	{
 		IntPtr ptr;
 		ptr = default(IntPtr);

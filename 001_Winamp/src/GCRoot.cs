@@ -4,6 +4,6 @@ using System.Runtime.InteropServices;
 /// Native 4-byte slot that holds a GC handle as an int, as a gcroot does
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-struct e
+struct GCRoot
 {
 }
