@@ -14,7 +14,7 @@ namespace Winamp
 		// player window messages
 		const int  WM_COPYDATA                  = 74;
 		const int  WM_WA_IPC                    = 1024;
-		const uint wM_PLAYFILE                  = 100;
+		const uint IPC_PLAYFILE                 = 100;
 		const int  IPC_GETLISTLENGTH            = 124;
 		const int  IPC_GETPLAYLISTFILE          = 211;
 		const int  IPC_GETPLAYLISTTITLE         = 212;
@@ -84,7 +84,7 @@ namespace Winamp
 			Debug.Assert(WM_COPYDATA == m.Msg);
 			COPYDATASTRUCT cds = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
 
-			if (cds.dwData == wM_PLAYFILE && cds.cbData > 0)
+			if (cds.dwData == IPC_PLAYFILE && cds.cbData > 0)
 			{
 				IntPtr ptr;
 
