@@ -82,11 +82,8 @@ class Module
 	/// </summary>
 	public static unsafe GCRoot* AllocHandle(GCRoot* root)
 	{
-		GCHandle handle;
-		GCHandle gh = GCHandle.Alloc(null);
-		handle = gh;
-		IntPtr ip = (IntPtr)handle;
-		*((int*)root) = ip.ToInt32();
+		GCHandle handle = GCHandle.Alloc(null);
+		*((int*)root) = ((IntPtr)handle).ToInt32();
 		return root;
 	}
 
@@ -95,13 +92,8 @@ class Module
 	/// </summary>
 	public static unsafe void FreeHandle(GCRoot* root)
 	{
-		GCHandle handle;
-		IntPtr gh;
-		gh = default(IntPtr);
-		gh = new IntPtr(*((int*)root));
-		handle = (GCHandle)gh;
-		GCHandle ip = handle;
-		ip.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*((int*)root));
+		handle.Free();
 		*((int*)root) = 0;
 	}
 
@@ -110,11 +102,8 @@ class Module
 	/// </summary>
 	public static unsafe GCRoot* SetTarget(GCRoot* root, Winamp.Subclass target)
 	{
-		IntPtr gh;
-		gh = default(IntPtr);
-		gh = new IntPtr(*((int*)root));
-		GCHandle ip = (GCHandle)gh;
-		ip.Target = target;
+		GCHandle handle = (GCHandle)new IntPtr(*((int*)root));
+		handle.Target = target;
 		return root;
 	}
 
@@ -123,10 +112,7 @@ class Module
 	/// </summary>
 	public static unsafe Winamp.Subclass GetTarget(GCRoot* root)
 	{
-		IntPtr ptr;
-		ptr = default(IntPtr);
-		ptr = new IntPtr(*((int*)root));
-		System.Runtime.InteropServices.GCHandle gh = (System.Runtime.InteropServices.GCHandle)ptr;
-		return (Winamp.Subclass)gh.Target;
+		GCHandle handle = (GCHandle)new IntPtr(*((int*)root));
+		return (Winamp.Subclass)handle.Target;
 	}
 }
