@@ -31,32 +31,19 @@ namespace Winamp
 
 		protected int GetListLength()
 		{
-			IntPtr hWnd = Handle;
-			return Module.SendMessage(hWnd, WM_WA_IPC, 0, IPC_GETLISTLENGTH);
+			return Module.SendMessage(Handle, WM_WA_IPC, 0, IPC_GETLISTLENGTH);
 		}
 
 		protected string GetPlaylistFile(int index)
 		{
-			IntPtr ptr;
-			int slot;
-			IntPtr hWnd = Handle;
-
-			slot = Module.SendMessage(hWnd, WM_WA_IPC, index, IPC_GETPLAYLISTFILE);
-			ptr = default(IntPtr);
-			ptr = new IntPtr(slot);
-			return Marshal.PtrToStringAnsi(ptr);
+			int address = Module.SendMessage(Handle, WM_WA_IPC, index, IPC_GETPLAYLISTFILE);
+			return Marshal.PtrToStringAnsi(new IntPtr(address));
 		}
 
 		protected string GetPlaylistTitle(int index)
 		{
-			IntPtr ptr;
-			int slot;
-			IntPtr hWnd = Handle;
-
-			slot = Module.SendMessage(hWnd, WM_WA_IPC, index, IPC_GETPLAYLISTTITLE);
-			ptr = default(IntPtr);
-			ptr = new IntPtr(slot);
-			return Marshal.PtrToStringAnsi(ptr);
+			int address = Module.SendMessage(Handle, WM_WA_IPC, index, IPC_GETPLAYLISTTITLE);
+			return Marshal.PtrToStringAnsi(new IntPtr(address));
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -86,13 +73,9 @@ namespace Winamp
 
 			if (cds.dwData == IPC_PLAYFILE && cds.cbData > 0)
 			{
-				IntPtr ptr;
-
-				ptr = default(IntPtr);
-				ptr = new IntPtr(0);
-				if (ptr != cds.lpData)
+				if (IntPtr.Zero != cds.lpData)
 				{
-					string msg = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(cds.lpData, cds.cbData - 1);
+					string msg = Marshal.PtrToStringAnsi(cds.lpData, cds.cbData - 1);
 					if (OnPlayFile(msg))
 					{
 						/*if well-done skip*/
@@ -108,11 +91,7 @@ namespace Winamp
 			Debug.Assert(WM_WA_IPC == m.Msg);
 			base.WndProc(ref m);
 
-			int cmd;
-			IntPtr ptr = m.LParam;
-
-			cmd = (int)ptr;
-			switch (cmd)
+			switch ((int)m.LParam)
 			{
 				case IPC_STARTPLAY:
 					OnStartPlay();
